@@ -24,6 +24,13 @@ namespace Utility.Model
         /// directly.
         /// </summary>
         bool hiddenNetwork;
+        /// <summary>
+        /// For XmlSerializer only, which needs a parameterless constructor to read WifiDetails.
+        /// </summary>
+        private WifiConfigurationModel()
+        {
+        }
+
         public WifiConfigurationModel(string ssid, string userName, string password, WifiSecurityType securityType, bool autoConnect, bool hiddenNetwork)
         {
             this.SSID = ssid;

@@ -1,0 +1,31 @@
+namespace LoggerdotNET
+{
+    using System.Threading;
+
+    /// <summary>
+    /// Holds the log path and the queue that Logger fills. One background thread, started on first
+    /// use, takes each entry off the queue in order and appends it to the file at LogPath.
+    /// </summary>
+    public static class LogManager
+    {
+        public static string LogPath { get; set; }
+
+        public static BlockingQueue<StoreLogs> MessageQ { get; } = new BlockingQueue<StoreLogs>(100);
+
+        static LogManager()
+        {
+            // A background thread, so a program that has finished its work can end while it waits.
+            new Thread(WriteQueuedLogs) { IsBackground = true }.Start();
+        }
+
+        private static void WriteQueuedLogs()
+        {
+            while (true)
+            {
+                // Taken off first, so the entry goes to the path set when it was written.
+                var log = MessageQ.Dequeue();
+                Logger.LogToFile(LogPath, log.Message);
+            }
+        }
+    }
+}
