@@ -109,9 +109,9 @@ public sealed class UpdateCatalogFetcher
                 if (metadaCollection != null)
                 {
                     var metaDataList = MergeMetadataInfo(metadaCollection,
-                   downloadedUpdates,
                    updatesOnDevice,
                    updatesServicing,
+                   downloadedUpdates,
                    updateHistoryModels);
 
                     // Serializing enumerates the merge, and that is what sets the statuses.

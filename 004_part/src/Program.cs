@@ -1,0 +1,11 @@
+using LoggerdotNET;
+using Utility;
+
+public static class Program
+{
+    public static void Main()
+    {
+        Logger.SetFileStoreLogPath(ApplicationConstants.LogFile);
+        UpdateCatalogFetcher.StartUpdateScan();
+    }
+}
