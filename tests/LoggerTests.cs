@@ -1,7 +1,6 @@
 using System;
 using System.IO;
-using System.Linq;
-using System.Threading.Tasks;
+using System.Threading;
 using LoggerdotNET;
 using Xunit;
 
@@ -42,12 +41,15 @@ public class LoggerTests
     public void DequeueWaitsForEnqueueFromAnotherThreadAndKeepsOrder()
     {
         var queue = new BlockingQueue<int>(2);
-        var taken = Task.Run(() => new[] { queue.Dequeue(), queue.Dequeue() });
+        int[] taken = null;
+        var consumer = new Thread(() => taken = new[] { queue.Dequeue(), queue.Dequeue() });
+        consumer.Start();
 
-        Assert.False(taken.Wait(200));
+        Assert.False(consumer.Join(200));
         queue.Enqueue(1);
         queue.Enqueue(2);
 
-        Assert.Equal(new[] { 1, 2 }, taken.Result);
+        Assert.True(consumer.Join(5000));
+        Assert.Equal(new[] { 1, 2 }, taken);
     }
 }

@@ -22,7 +22,8 @@ namespace LoggerdotNET
         {
             while (true)
             {
-                // Taken off first, so the entry goes to the path set when it was written.
+                // Taken off before LogPath is read, so an entry goes to the path set when it is
+                // written, not to one read while the thread waited.
                 var log = MessageQ.Dequeue();
                 Logger.LogToFile(LogPath, log.Message);
             }

@@ -10,7 +10,7 @@ namespace Utility
         public static readonly List<string> OSUpdates = new List<string>();
 
         /// <summary>
-        /// Written in the working directory.
+        /// The scan's JSON list and the program's log, both in the working directory.
         /// </summary>
         public const string ResultFile = "UpdateCatalog.json";
         public const string LogFile = "UpdateCatalog.log";
