@@ -295,10 +295,10 @@ public sealed class UpdateCatalogFetcher
     private static SoapRequestModel GetAuthorizationCookieXmlContent(GetConfigResponseModel model)
     {
         var cookieXmlContent = new SoapRequestModel();
-        // The service URL comes from the configuration response. If it is null, Split throws;
+        // The service URL comes from the configuration response. If it is null, the post throws;
         // GetAuthorizationCookie catches that and returns null.
         cookieXmlContent.SoapUrl = string.Format("{0}", model.ServiceUrl);
-        cookieXmlContent.SoapAction = string.Format("{0}", model.ServiceUrl.Split('/').ElementAt(0));
+        cookieXmlContent.SoapAction = string.Format("{0}", "http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService/GetCookie");
 
         var content = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
         content.AppendLine();
@@ -306,7 +306,7 @@ public sealed class UpdateCatalogFetcher
             .AppendLine(
                 "<s:Envelope xmlns:a=\"http://www.w3.org/2005/08/addressing\"  xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\">");
 
-        var xmlUrl = string.Format("{0}", model.ServiceUrl.Split('/').ElementAt(0));
+        var xmlUrl = string.Format("<s:Header><a:Action>{0}</a:Action><a:To>{1}</a:To></s:Header>", cookieXmlContent.SoapAction, model.ServiceUrl);
         content.AppendLine(xmlUrl);
         content.AppendLine("<s:Body><GetCookie xmlns=\"http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService\">");
         content.AppendLine("<request><oldCookie i:nil='true' xmlns:i='http://www.w3.org/2001/XMLSchema-instance'/></request>");

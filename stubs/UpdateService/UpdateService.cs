@@ -1,9 +1,9 @@
 // Small working replacement of the update web service that the update scan calls: a console
-// program on HttpListener at http://127.0.0.1:PORT/ (arguments: PORT CATALOG.json). It answers
-// GetConfiguration with its own address, issues a cookie on GetCookie, checks it and issues an
-// encrypted cookie on RefreshCookie, checks that on SyncUpdates, and returns one NewUpdate for each
-// requested update ID found in the catalog (see sample-catalog.json), its XML escaped in the
-// element's text.
+// program on HttpListener at http://127.0.0.1:PORT/ (arguments: PORT CATALOG.json). It checks that
+// each request's action names its call, answers GetConfiguration with its own address, issues a
+// cookie on GetCookie, checks it and issues an encrypted cookie on RefreshCookie, checks that on
+// SyncUpdates, and returns one NewUpdate for each requested update ID found in the catalog (see
+// sample-catalog.json), its XML escaped in the element's text.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -84,7 +84,7 @@ public class UpdateService
             string answer;
             try
             {
-                answer = Answer(new StreamReader(context.Request.InputStream).ReadToEnd());
+                answer = Answer(new StreamReader(context.Request.InputStream).ReadToEnd(), context.Request.ContentType);
             }
             catch (Exception e)
             {
@@ -101,13 +101,18 @@ public class UpdateService
     }
 
     /// <summary>
-    /// Tells the four calls apart by the first element in the envelope's body.
+    /// Tells the four calls apart by the first element in the envelope's body, whose namespace and
+    /// name the request's action must give.
     /// </summary>
-    string Answer(string request)
+    string Answer(string request, string contentType)
     {
         var doc = new XmlDocument();
         doc.LoadXml(request);
+        if (doc.DocumentElement.ChildNodes.OfType<XmlText>().Any())
+            throw new InvalidOperationException("Text outside the envelope's header and body.");
         var call = doc.GetElementsByTagName("Body", SoapNs)[0].ChildNodes.OfType<XmlElement>().First();
+        if (!contentType.Contains("action=\"" + call.NamespaceURI + "/" + call.LocalName + "\""))
+            throw new InvalidOperationException("The action does not name the call " + call.LocalName + ".");
         switch (call.LocalName)
         {
             case "GetConfiguration":
