@@ -27,8 +27,8 @@ namespace LoggerdotNET
             // Any write failure is swallowed, so a logging error never reaches the caller.
             try
             {
-                FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
-                StreamWriter writer = new StreamWriter(fileStream);
+                using FileStream fileStream = new FileStream(path, FileMode.OpenOrCreate, FileAccess.Write);
+                using StreamWriter writer = new StreamWriter(fileStream);
                 // Seeking to the end makes each line an append; OpenOrCreate alone would overwrite
                 // from the start.
                 long stmrEnd = writer.BaseStream.Seek(0, SeekOrigin.End);
