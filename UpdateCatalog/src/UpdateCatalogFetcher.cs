@@ -84,31 +84,31 @@ public sealed class UpdateCatalogFetcher
             {
                 // Splits the combined list into batches by index / 100. For example, 250 items
                 // give groups 0, 1 and 2, holding 100, 100 and 50 items.
-                var catergoriesIndividualized = listofUpdatesinDevice.Select((Item, index) => new
+                var updateBatches = listofUpdatesinDevice.Select((item, index) => new
                 {
-                    cats = Item,
+                    update = item,
                     index
                 })
                 .GroupBy(a => a.index / 100)
-                .Select(g => g.Select(y => y.cats));
+                .Select(g => g.Select(y => y.update));
 
-                var metadaCollection = new UpdateMetaDataModel();
-                metadaCollection.UpdateMetadataList = new List<MetadataInfoModel>();
+                var metadataCollection = new UpdateMetaDataModel();
+                metadataCollection.UpdateMetadataList = new List<MetadataInfoModel>();
                 // The batch query is lazy, so Count() and ElementAt() rebuild the grouping on
                 // every pass.
-                for (int counter = 0; counter < (catergoriesIndividualized.Count()); counter++)
+                for (int counter = 0; counter < (updateBatches.Count()); counter++)
                 {
                     // Each batch repeats the full handshake, which is four SOAP calls:
                     // configuration, authorization cookie, cookie refresh and sync. A batch that
                     // returns null is skipped and its updates are left out of the output.
-                    var res = GetMicrosoftUpdateMetaDataFromSoapService(catergoriesIndividualized.ElementAt(counter));
+                    var res = GetMicrosoftUpdateMetaDataFromSoapService(updateBatches.ElementAt(counter));
                     if (res != null && res.UpdateMetadataList != null)
-                        metadaCollection.UpdateMetadataList.AddRange(res.UpdateMetadataList);
+                        metadataCollection.UpdateMetadataList.AddRange(res.UpdateMetadataList);
                 }
 
-                if (metadaCollection != null)
+                if (metadataCollection != null)
                 {
-                    var metaDataList = MergeMetadataInfo(metadaCollection,
+                    var metaDataList = MergeMetadataInfo(metadataCollection,
                    updatesOnDevice,
                    updatesServicing,
                    downloadedUpdates,
@@ -158,11 +158,11 @@ public sealed class UpdateCatalogFetcher
             // according to the requested status.
             if (status == UpdateStatusEnum.historyupdates || status == UpdateStatusEnum.downloadedupdates)
             {
-                var totalUpdatesInSel = updateSearcher.GetTotalHistoryCount();
-                var ihc = updateSearcher.QueryHistory(0, totalUpdatesInSel);
-                for (int updatesInSel = 0; updatesInSel < totalUpdatesInSel; updatesInSel++)
+                var historyCount = updateSearcher.GetTotalHistoryCount();
+                var historyEntries = updateSearcher.QueryHistory(0, historyCount);
+                for (int historyIndex = 0; historyIndex < historyCount; historyIndex++)
                 {
-                    var historyEntry = (UpdateEntry)ihc[updatesInSel];
+                    var historyEntry = historyEntries[historyIndex];
                     if (historyEntry.ResultCode == UpdateState.orcFailed && status == UpdateStatusEnum.historyupdates)
                     {
                         // Keeps failed entries only if they are less than three months old. An
@@ -231,7 +231,7 @@ public sealed class UpdateCatalogFetcher
     /// Each step depends on the result of the one before it. The first null result stops the chain,
     /// and the whole batch returns null.
     /// </summary>
-    private static UpdateMetaDataModel GetMicrosoftUpdateMetaDataFromSoapService(IEnumerable<UpdateIdentityModel> updateIdentityModel)
+    private static UpdateMetaDataModel GetMicrosoftUpdateMetaDataFromSoapService(IEnumerable<UpdateIdentityModel> updateBatch)
     {
         var configureWSUSOperation = GetConfiguration();
 
@@ -246,7 +246,7 @@ public sealed class UpdateCatalogFetcher
         if (cookieModel == null)
             return null;
 
-        var metadataInfo = GetMetadataInfoModelsbyUpdateId(cookieModel, updateIdentityModel);
+        var metadataInfo = GetMetadataInfoModelsbyUpdateId(cookieModel, updateBatch);
 
         return metadataInfo;
     }
@@ -272,12 +272,12 @@ public sealed class UpdateCatalogFetcher
         return getConfigurationModel;
     }
 
-    private static GetConfigResponseModel GetConfigurationXmlResponse(string soapRequest)
+    private static GetConfigResponseModel GetConfigurationXmlResponse(string soapResponse)
     {
         var pluginId = string.Empty;
         var serviceUrl = string.Empty;
         var xDoc = new XmlDocument();
-        xDoc.LoadXml(soapRequest);
+        xDoc.LoadXml(soapResponse);
         var nsMgr = new XmlNamespaceManager(xDoc.NameTable);
         nsMgr.AddNamespace("content", "http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService");
         var nodeList = xDoc.SelectNodes("//content:return", nsMgr);
@@ -297,8 +297,8 @@ public sealed class UpdateCatalogFetcher
         var cookieXmlContent = new SoapRequestModel();
         // The service URL comes from the configuration response. If it is null, the post throws;
         // GetAuthorizationCookie catches that and returns null.
-        cookieXmlContent.SoapUrl = string.Format("{0}", model.ServiceUrl);
-        cookieXmlContent.SoapAction = string.Format("{0}", "http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService/GetCookie");
+        cookieXmlContent.SoapUrl = model.ServiceUrl;
+        cookieXmlContent.SoapAction = "http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService/GetCookie";
 
         var content = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
         content.AppendLine();
@@ -306,8 +306,7 @@ public sealed class UpdateCatalogFetcher
             .AppendLine(
                 "<s:Envelope xmlns:a=\"http://www.w3.org/2005/08/addressing\"  xmlns:s=\"http://www.w3.org/2003/05/soap-envelope\">");
 
-        var xmlUrl = string.Format("<s:Header><a:Action>{0}</a:Action><a:To>{1}</a:To></s:Header>", cookieXmlContent.SoapAction, model.ServiceUrl);
-        content.AppendLine(xmlUrl);
+        content.AppendLine(string.Format("<s:Header><a:Action>{0}</a:Action><a:To>{1}</a:To></s:Header>", cookieXmlContent.SoapAction, model.ServiceUrl));
         content.AppendLine("<s:Body><GetCookie xmlns=\"http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService\">");
         content.AppendLine("<request><oldCookie i:nil='true' xmlns:i='http://www.w3.org/2001/XMLSchema-instance'/></request>");
         content.AppendLine("</GetCookie>");
@@ -318,12 +317,12 @@ public sealed class UpdateCatalogFetcher
         return cookieXmlContent;
     }
 
-    private static AuthorizationCookieResponseModel GetAuthorizationCookieResponse(string soapRequest)
+    private static AuthorizationCookieResponseModel GetAuthorizationCookieResponse(string soapResponse)
     {
         var cookie = string.Empty;
         var pluginId = string.Empty;
         var xDoc = new XmlDocument();
-        xDoc.LoadXml(soapRequest);
+        xDoc.LoadXml(soapResponse);
         var nsMgr = new XmlNamespaceManager(xDoc.NameTable);
         nsMgr.AddNamespace("content", "http://www.microsoft.com/SoftwareDistribution/Server/ServerSyncWebService/ServerSyncWebService");
         var nodeList = xDoc.SelectNodes("//content:AuthorizationCookie", nsMgr);
@@ -339,7 +338,7 @@ public sealed class UpdateCatalogFetcher
 
     private static SoapRequestModel GetCookieXmlContent(AuthorizationCookieResponseModel model)
     {
-        var cookieXmlContent = new SoapRequestModel { SoapUrl = string.Format("{0}", "https://fe2.update.microsoft.com/ClientWebService/client.asmx"), SoapAction = string.Format("{0}", "http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService/RefreshCookie") };
+        var cookieXmlContent = new SoapRequestModel { SoapUrl = "https://fe2.update.microsoft.com/ClientWebService/client.asmx", SoapAction = "http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService/RefreshCookie" };
         var content = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
         content.AppendLine();
         content
@@ -383,11 +382,11 @@ public sealed class UpdateCatalogFetcher
         return new CookieResponseModel { Expiration = expiration, EncryptedData = cookie };
     }
 
-    private static SoapRequestModel SyncUpdatesXmlContent(CookieResponseModel model, IEnumerable<UpdateIdentityModel> updateIdentityModel)
+    private static SoapRequestModel SyncUpdatesXmlContent(CookieResponseModel model, IEnumerable<UpdateIdentityModel> updateBatch)
     {
         var soapRequestModel = new SoapRequestModel();
-        soapRequestModel.SoapUrl = string.Format("{0}", "https://fe2.update.microsoft.com/ClientWebService/client.asmx");
-        soapRequestModel.SoapAction = string.Format("{0}", "http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService/SyncUpdates");
+        soapRequestModel.SoapUrl = "https://fe2.update.microsoft.com/ClientWebService/client.asmx";
+        soapRequestModel.SoapAction = "http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService/SyncUpdates";
 
         var xmlContent = new StringBuilder("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
         xmlContent.AppendLine();
@@ -402,17 +401,17 @@ public sealed class UpdateCatalogFetcher
         xmlContent.AppendLine("<parameters><ExpressQuery>false</ExpressQuery><InstalledNonLeafUpdateIDs xmlns:d='http://schemas.microsoft.com/2003/10/Serialization/Arrays'>");
         // ElementAt re-enumerates the batch on each call, and the batch is itself a lazy
         // projection.
-        for (int counter = 0; counter < updateIdentityModel.Count(); counter++)
+        for (int counter = 0; counter < updateBatch.Count(); counter++)
         {
             // IDs whose revision number has fewer than three characters are left out of the
             // request. For example, 99 and -5 are skipped, while 100 is sent.
-            if (updateIdentityModel.ElementAt(counter).RevisionNumber.ToString().Length < 3)
+            if (updateBatch.ElementAt(counter).RevisionNumber.ToString().Length < 3)
                 continue;
 
             // Each update is sent as an ID and revision number pair inside one d:int element.
             xmlContent.AppendLine("<d:int>");
-            xmlContent.AppendLine(string.Format("<int xmlns='http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService'>{0}</int>", updateIdentityModel.ElementAt(counter).UpdateGuid));
-            xmlContent.AppendLine(string.Format("<int xmlns='http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService'>{0}</int>", updateIdentityModel.ElementAt(counter).RevisionNumber));
+            xmlContent.AppendLine(string.Format("<int xmlns='http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService'>{0}</int>", updateBatch.ElementAt(counter).UpdateGuid));
+            xmlContent.AppendLine(string.Format("<int xmlns='http://www.microsoft.com/SoftwareDistribution/Server/ClientWebService'>{0}</int>", updateBatch.ElementAt(counter).RevisionNumber));
             xmlContent.AppendLine("</d:int>");
         }
         xmlContent.AppendLine("</InstalledNonLeafUpdateIDs></parameters>");
@@ -453,16 +452,16 @@ public sealed class UpdateCatalogFetcher
                 // list.
                 if (!string.IsNullOrWhiteSpace(node.InnerText))
                 {
-                    var updateInfoXml = node.InnerXml.ToString();
-                    var lXmlDoc = new XmlDocument();
+                    var updateInfoXml = node.InnerXml;
+                    var updateXmlDoc = new XmlDocument();
                     // The fragment is wrapped in <root> so that several top-level elements can be
                     // loaded as one document.
                     var xmlSb = new StringBuilder("<root>");
                     xmlSb.Append(updateInfoXml);
                     xmlSb.Append(@"</root>");
-                    lXmlDoc.LoadXml(xmlSb.ToString());
+                    updateXmlDoc.LoadXml(xmlSb.ToString());
 
-                    var updateInfoNode = lXmlDoc.SelectSingleNode("//UpdateInfo", nsMgr);
+                    var updateInfoNode = updateXmlDoc.SelectSingleNode("//UpdateInfo", nsMgr);
                     if (!string.IsNullOrWhiteSpace(updateInfoNode.InnerText))
                     {
                         updateInfo.UpdateGuid = updateInfoNode["ID"].InnerText;
@@ -471,35 +470,35 @@ public sealed class UpdateCatalogFetcher
                     var namespaceManager = new XmlNamespaceManager(xDoc.NameTable);
                     namespaceManager.AddNamespace("un", "http://www.microsoft.com/msus/2002/12/UpdateHandler");
 
-                    var localizedPropertiesNode = lXmlDoc.SelectSingleNode("//un:UpdateInformation", namespaceManager);
+                    var updateInformationNode = updateXmlDoc.SelectSingleNode("//un:UpdateInformation", namespaceManager);
 
                     // If IsLeaf or CreationDate is missing, accessing .Value throws. The catch
                     // below then discards the whole batch, because result stays null.
-                    updateInfo.UpdateType = localizedPropertiesNode.Attributes != null ? localizedPropertiesNode.Attributes["IsLeaf"].Value : null;
-                    updateInfo.PublishedDate = localizedPropertiesNode.Attributes != null ? localizedPropertiesNode.Attributes["CreationDate"].Value : null;
+                    updateInfo.UpdateType = updateInformationNode.Attributes != null ? updateInformationNode.Attributes["IsLeaf"].Value : null;
+                    updateInfo.PublishedDate = updateInformationNode.Attributes != null ? updateInformationNode.Attributes["CreationDate"].Value : null;
 
                     // Contains is a plain substring test on the inner XML. It checks for text, not
                     // that a child element exists.
-                    updateInfo.KbArticleId = localizedPropertiesNode.InnerXml.Contains("KBArticleID") ? localizedPropertiesNode["KBArticleID"].InnerText : null;
-                    var msRcXmlContentNode = lXmlDoc.SelectNodes("//un:LocalizedProperties", namespaceManager);
-                    if (msRcXmlContentNode.Count != 0)
+                    updateInfo.KbArticleId = updateInformationNode.InnerXml.Contains("KBArticleID") ? updateInformationNode["KBArticleID"].InnerText : null;
+                    var localizedPropertiesNodes = updateXmlDoc.SelectNodes("//un:LocalizedProperties", namespaceManager);
+                    if (localizedPropertiesNodes.Count != 0)
                     {
-                        foreach (XmlNode msRc in msRcXmlContentNode)
+                        foreach (XmlNode localizedProperties in localizedPropertiesNodes)
                         {
-                            if (string.IsNullOrWhiteSpace(msRc.InnerText)) continue;
-                            var language = msRc.InnerXml.Contains("Language") ? msRc["Language"].InnerText : null;
+                            if (string.IsNullOrWhiteSpace(localizedProperties.InnerText)) continue;
+                            var language = localizedProperties.InnerXml.Contains("Language") ? localizedProperties["Language"].InnerText : null;
                             // Only the first non-empty localized entry with Language "en" is used.
                             // If there is none, Title, Description and MoreInfoUrl stay null.
                             if (language != "en") continue;
 
-                            updateInfo.Title = msRc.InnerXml.Contains("Title") ? msRc["Title"].InnerText : null;
-                            updateInfo.Description = msRc.InnerXml.Contains("Description") ? msRc["Description"].InnerText : null;
-                            updateInfo.MoreInfoUrl = msRc.InnerXml.Contains("MoreInfoUrl") ? msRc["MoreInfoUrl"].InnerText : null;
+                            updateInfo.Title = localizedProperties.InnerXml.Contains("Title") ? localizedProperties["Title"].InnerText : null;
+                            updateInfo.Description = localizedProperties.InnerXml.Contains("Description") ? localizedProperties["Description"].InnerText : null;
+                            updateInfo.MoreInfoUrl = localizedProperties.InnerXml.Contains("MoreInfoUrl") ? localizedProperties["MoreInfoUrl"].InnerText : null;
                             break;
                         }
                     }
 
-                    var categoryNodeList = lXmlDoc.SelectNodes("//un:Category", namespaceManager);
+                    var categoryNodeList = updateXmlDoc.SelectNodes("//un:Category", namespaceManager);
                     if (categoryNodeList.Count != 0)
                     {
                         foreach (XmlNode nodeCategory in categoryNodeList)
@@ -510,8 +509,8 @@ public sealed class UpdateCatalogFetcher
                             // element is collected.
                             if (nodeCategory.Attributes.Count == 0 || !nodeCategory.Attributes["Type"].Value.Equals(
                                 "Classification", StringComparison.InvariantCultureIgnoreCase)) continue;
-                            var subNodeCategoryList = nodeCategory["Category"].Attributes["ID"].Value;
-                            updateInfo.CategoryGuid.Add(subNodeCategoryList);
+                            var classificationId = nodeCategory["Category"].Attributes["ID"].Value;
+                            updateInfo.CategoryGuid.Add(classificationId);
                         }
                     }
 
@@ -577,7 +576,7 @@ public sealed class UpdateCatalogFetcher
         return res;
     }
 
-    private static UpdateMetaDataModel GetMetadataInfoModelsbyUpdateId(CookieResponseModel cookieResponseModel, IEnumerable<UpdateIdentityModel> IdentityModels)
+    private static UpdateMetaDataModel GetMetadataInfoModelsbyUpdateId(CookieResponseModel cookieResponseModel, IEnumerable<UpdateIdentityModel> identityModels)
     {
         UpdateMetaDataModel res = null;
 
@@ -585,7 +584,7 @@ public sealed class UpdateCatalogFetcher
         try
         {
             // A failed post or parse returns null. The caller then skips this batch.
-            res = GetUpdateMetaDataModel(SoapClient.PostUrl(SyncUpdatesXmlContent(cookieResponseModel, IdentityModels)));
+            res = GetUpdateMetaDataModel(SoapClient.PostUrl(SyncUpdatesXmlContent(cookieResponseModel, identityModels)));
         }
         catch (Exception e)
         {
