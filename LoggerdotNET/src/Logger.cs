@@ -31,7 +31,7 @@ namespace LoggerdotNET
                 using StreamWriter writer = new StreamWriter(fileStream);
                 // Seeking to the end makes each line an append; OpenOrCreate alone would overwrite
                 // from the start.
-                long stmrEnd = writer.BaseStream.Seek(0, SeekOrigin.End);
+                writer.BaseStream.Seek(0, SeekOrigin.End);
                 writer.WriteLine(DateTime.Now + " : " + message);
                 writer.Flush();
                 writer.Close();
