@@ -7,7 +7,7 @@ namespace Utility
         /// <summary>
         /// Joins the IDs into one comma-separated string.
         /// </summary>
-        public static string Use(List<string> ids)
+        public static string ToCommaSeparatedString(List<string> ids)
         {
             return string.Join(",", ids);
         }

@@ -514,7 +514,7 @@ public sealed class UpdateCatalogFetcher
                         }
                     }
 
-                    updateInfo.ClassificationGUID = ListHelper.Use(updateInfo.CategoryGuid);
+                    updateInfo.ClassificationGUID = ListHelper.ToCommaSeparatedString(updateInfo.CategoryGuid);
                 }
 
                 updateMetaDataModel.UpdateMetadataList.Add(updateInfo);
